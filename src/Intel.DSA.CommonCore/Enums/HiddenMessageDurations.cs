@@ -1,0 +1,7 @@
+namespace Intel.DSA.CommonCore.Enums {
+    public enum HiddenMessageDurations {
+        Month = 0,
+        Week,
+        Forever
+    }
+}

@@ -1,0 +1,7 @@
+namespace Intel.DSA.CommonCore.Enums {
+    public enum HiddenUpdateDurations {
+        Month = 0,
+        Week,
+        Forever
+    }
+}

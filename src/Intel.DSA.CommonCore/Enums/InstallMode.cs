@@ -1,0 +1,8 @@
+namespace Intel.DSA.CommonCore.Enums {
+    public enum InstallMode {
+        Default = 0,
+        Clean,
+        Express,
+        Custom,
+    }
+}
