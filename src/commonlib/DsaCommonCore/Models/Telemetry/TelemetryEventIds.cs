@@ -1,0 +1,7 @@
+namespace Intel.DSA.CommonCore.Models.Telemetry
+{
+    public enum TelemetryEventIds
+    {
+        AppUninstall = 1003
+    }
+}
