@@ -35,9 +35,7 @@ namespace DSAInstallerCore.Tests
         public void RunInstaller_PassesTheSilentArgsTelemetryDetailsAndCallingProcessId_AndReturnsTheExitStatus()
         {
             var folder = Directory.CreateTempSubdirectory("dsa-installer-").FullName;
-            var installer = Path.Combine(folder, "IDSAInstaller.sh");
-            File.WriteAllText(installer, "#!/bin/sh\necho \"$@\" > \"$(dirname \"$0\")/args.txt\"\nexit 7\n");
-            File.SetUnixFileMode(installer, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+            var installer = TestEnvironment.WriteScript(Path.Combine(folder, "IDSAInstaller.sh"), "echo \"$@\" > \"$(dirname \"$0\")/args.txt\"\nexit 7");
             var details = new InstallationTelemetryDetails(SourceEnvironment.Dev, TelemetryInvokedProgramName.DsaUninstaller, TelemetryRequestInitiator.User);
 
             Assert.Equal(7, HelperMethods.RunInstaller(installer, details, 4242));
