@@ -1,10 +1,14 @@
 using Intel.DSA.CommonCore.Controllers.Computer;
+using Intel.DSA.CommonCore.Controllers.Telemetry;
+using Intel.DSA.CommonCore.Enums;
 using Intel.DSA.CommonCore.Helpers;
+using Intel.DSA.CommonCore.Models.Telemetry;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Versioning;
 using System.ServiceProcess;
 using System.Text.RegularExpressions;
@@ -89,6 +93,127 @@ namespace DSAInstallerCore
         public UninstallController()
         {
             this._registryController = new UninstallerRegistryController();
+        }
+
+        /// <summary>
+        /// Uninstalls DSA: runs the uninstall steps in order, each logged, a failing one not stopping the others,
+        /// then records the result in the event log and as an HTTP telemetry request.
+        /// </summary>
+        public InstallerBootstrapperResult Uninstall(InstallationTelemetryDetails installationTelemetryDetails)
+        {
+            var logging = new LoggingHelper();
+            var installationTelemetryController = new InstallationTelemetryController(logging);
+            SourceEnvironment? sourceEnvironment = installationTelemetryDetails?.SourceEnvironment;
+            string installedDsaVersion = null;
+            var productCodes = new List<string>();
+            var encodedProductCodes = new List<string>();
+            var failureMessages = new List<string>();
+            bool uninstallersSucceeded = true;
+            bool registryKeysRemain = false;
+            Exception stepException = null;
+
+            void RunStep(string stepName, Action step)
+            {
+                HelperMethods.LogMessage($"Uninstall step: {stepName}");
+                try
+                {
+                    step();
+                }
+                catch (Exception e)
+                {
+                    HelperMethods.LogMessage($"{stepName} failed with exception: {e}");
+                    stepException ??= e;
+                }
+            }
+
+            // What the telemetry needs is read first, while the registry still holds it.
+            RunStep(nameof(InitializeDsaEventLog), InitializeDsaEventLog);
+            RunStep("Read the telemetry details", () =>
+            {
+                installedDsaVersion = InstallationTelemetryController.GetInstalledDsaVersion();
+                sourceEnvironment ??= new TelemetrySettingsReadController(logging, new RegistryController()).GetSourceEnvironment();
+                string installationId = installationTelemetryController.GetOrGenerateInstallationId();
+                installationTelemetryController.SetUserAgent(InstallationTelemetryController.CreateUserAgent(TelemetryProgramName.DsaUninstaller,
+                    Assembly.GetEntryAssembly()?.GetName().Version?.ToString(), installationId,
+                    installationTelemetryDetails?.InvokedProgramName, installationTelemetryDetails?.RequestInitiator, installedDsaVersion));
+            });
+
+            RunStep(nameof(StopTray), () => StopTray());
+            RunStep(nameof(StopDsaService), StopDsaService);
+            RunStep(nameof(StopDsaUpdateService), StopDsaUpdateService);
+
+            RunStep("Uninstall the bundles", () =>
+            {
+                productCodes.AddRange(GetDsaProductCodesViaUpgradeCodeSearch(out var bundleCachePaths, out var bundleVersions));
+                var upgradeCodeProductCodes = GetProductCodesFromUpgradeCode();
+                productCodes.AddRange(upgradeCodeProductCodes.Select(productCode => productCode.ToString("B")));
+                var installerCachePaths = GetInstallerCachePaths(upgradeCodeProductCodes, out var installerVersions);
+                for (int i = 0; i < installerCachePaths.Count; i++)
+                {
+                    if (!bundleCachePaths.Contains(installerCachePaths[i], StringComparer.OrdinalIgnoreCase))
+                    {
+                        bundleCachePaths.Add(installerCachePaths[i]);
+                        bundleVersions.Add(installerVersions[i]);
+                    }
+                }
+                uninstallersSucceeded &= RunUninstallers(bundleCachePaths, bundleVersions, out var bundleFailureMessages);
+                failureMessages.AddRange(bundleFailureMessages);
+            });
+
+            RunStep("Uninstall the MSI products", () =>
+            {
+                var msiProductCodes = SearchForProductCodesByDisplayName(out var msiVersions)
+                    .Union(SearchForOrphanedProductCodes(), StringComparer.OrdinalIgnoreCase).ToList();
+                productCodes.AddRange(msiProductCodes);
+                uninstallersSucceeded &= UninstallProductCodesViaMsiExec(msiProductCodes, msiVersions, out var msiFailureMessages);
+                failureMessages.AddRange(msiFailureMessages);
+            });
+
+            RunStep(nameof(UninstallServices), UninstallServices);
+
+            RunStep(nameof(SearchForOrphanedDependentProductCodes), () => productCodes.AddRange(SearchForOrphanedDependentProductCodes(out _)));
+            productCodes = productCodes.Distinct(StringComparer.OrdinalIgnoreCase).ToList();
+            RunStep(nameof(GetEncodedProductCodes), () => encodedProductCodes = GetEncodedProductCodes(productCodes));
+            RunStep(nameof(DeleteInstallerRegistryKeys), () => DeleteInstallerRegistryKeys(productCodes, encodedProductCodes));
+            RunStep(nameof(DeleteServiceRegistryKeys), DeleteServiceRegistryKeys);
+            RunStep(nameof(DeleteTrayAutoStart), DeleteTrayAutoStart);
+
+            // The folders come from the DSA settings, so they go before the settings do.
+            RunStep(nameof(DeleteDsaProgramFilesDirs), DeleteDsaProgramFilesDirs);
+            RunStep(nameof(CleanDsaDirectory), CleanDsaDirectory);
+            RunStep(nameof(CleanDownloadsDirectory), CleanDownloadsDirectory);
+            RunStep(nameof(DeleteDsaRegistryValues), DeleteDsaRegistryValues);
+            RunStep(nameof(DeleteDsaRegistrySettings), DeleteDsaRegistrySettings);
+
+            RunStep("Check the registry", () =>
+            {
+                if (InstallerRegistryKeysExist(productCodes, encodedProductCodes))
+                {
+                    registryKeysRemain = true;
+                    failureMessages.Add("Installer registry keys remain");
+                }
+                if (ServiceKeysExist())
+                {
+                    registryKeysRemain = true;
+                    failureMessages.Add("Service registry keys remain");
+                }
+            });
+
+            var result = new InstallerBootstrapperResult
+            {
+                ExitCode = (int)(stepException != null ? TelemetryCommonExitCodes.UncaughtException
+                    : uninstallersSucceeded && !registryKeysRemain ? TelemetryCommonExitCodes.Success : TelemetryCommonExitCodes.GenericError),
+                Exception = stepException,
+                ResultDetail = string.Join("; ", failureMessages)
+            };
+            result.TelemetryAction = result.ExitCode == (int)TelemetryCommonExitCodes.Success ? TelemetryAction.Success : TelemetryAction.Error;
+            HelperMethods.LogMessage($"Uninstall result: {result.ResultDetail}");
+
+            RunStep(nameof(TelemetryController.RecordAppUninstall), () => new TelemetryController(new DcaTelemetry(), installedDsaVersion)
+                .RecordAppUninstall(result.ResultDetail, TelemetryInstallerType.Uninstaller));
+            RunStep(nameof(InstallationTelemetryController.RecordEvent), () => installationTelemetryController
+                .RecordEvent(TelemetryResource.Uninstaller, result.TelemetryAction, sourceEnvironment, result: result.ResultDetail).Wait());
+            return result;
         }
 
         public void InitializeDsaEventLog()
