@@ -11,11 +11,7 @@ namespace System.Diagnostics
 {
     public enum EventLogEntryType
     {
-        Error = 1,
-        Warning = 2,
-        Information = 4,
-        SuccessAudit = 8,
-        FailureAudit = 16
+        Information = 4
     }
 
     public class EventLog : IDisposable

@@ -19,8 +19,7 @@ namespace System.Security.AccessControl
 {
     public enum AccessControlType
     {
-        Allow = 0,
-        Deny = 1
+        Allow = 0
     }
 
     [Flags]
