@@ -32,14 +32,7 @@ namespace System.Security.AccessControl
     {
         public MutexAccessRule(SecurityIdentifier identity, MutexRights eventRights, AccessControlType type)
         {
-            IdentityReference = identity;
-            MutexRights = eventRights;
-            AccessControlType = type;
         }
-
-        public SecurityIdentifier IdentityReference { get; }
-        public MutexRights MutexRights { get; }
-        public AccessControlType AccessControlType { get; }
     }
 
     public sealed class MutexSecurity
@@ -64,9 +57,6 @@ namespace System.Security.Principal
     {
         public SecurityIdentifier(WellKnownSidType sidType, SecurityIdentifier? domainSid)
         {
-            SidType = sidType;
         }
-
-        public WellKnownSidType SidType { get; }
     }
 }
