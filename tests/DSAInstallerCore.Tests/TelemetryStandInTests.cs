@@ -40,8 +40,11 @@ namespace DSAInstallerCore.Tests
         }
 
         [Fact]
-        public void GetInstallationId_RefusesAnInvalidId_AndSetInstallationIdReplacesAValidOne()
+        public void GetInstallationId_RefusesAnInvalidId_AndSetInstallationIdStoresTheFirstOneAndReplacesAValidOne()
         {
+            Assert.True(_telemetry.SetInstallationId("3f2c1a9e-0000-4000-8000-000000000003"));
+            Assert.Equal("3f2c1a9e-0000-4000-8000-000000000003", _telemetry.GetInstallationId());
+
             Seed(DSA_KEY, "InstallationId", "not an id");
             Assert.Throws<Exception>(() => _telemetry.GetInstallationId());
 

@@ -130,11 +130,10 @@ namespace Intel.DSA.CommonCore.Controllers.Telemetry {
 
         public bool SetInstallationId(string installationId) {
             try {
-                if (string.Compare(GetInstallationId(), installationId, StringComparison.OrdinalIgnoreCase) == 0) {
+                if (string.Compare(this._registryController.GetStringValue(RegistryHive.LocalMachine, "Software\\Intel\\Driver and Support Assistant", "InstallationId"), installationId, StringComparison.OrdinalIgnoreCase) == 0) {
                     return true;
                 }
-                this.SetInstallationIdInternal(installationId);
-                return true;
+                return this.SetInstallationIdInternal(installationId);
             } catch (Exception e) {
                 this._logging.TraceError("Failed to set installation id", e, GetType(), nameof(SetInstallationId));
             }
@@ -200,16 +199,18 @@ namespace Intel.DSA.CommonCore.Controllers.Telemetry {
             this.SetInstallationIdInternal(FormatGuid(installationId));
         }
 
-        private void SetInstallationIdInternal(string installationId) {
+        private bool SetInstallationIdInternal(string installationId) {
             try {
                 if (!IsValidInstallationId(installationId)) {
                     throw new Exception($"The provided installation ID {installationId} is invalid");
                 }
                 this._registryController.CreateKeyIfNotExist(RegistryHive.LocalMachine, "Software\\Intel\\Driver and Support Assistant");
                 this._registryController.SetStringValue(RegistryHive.LocalMachine, "Software\\Intel\\Driver and Support Assistant", "InstallationId", installationId);
+                return true;
             } catch (Exception e) {
                 this._logging.TraceError("Failed to set installation ID in registry", e, GetType(), nameof(SetInstallationIdInternal));
             }
+            return false;
         }
 
         private string GetRequestBase(SourceEnvironment sourceEnvironment) {
