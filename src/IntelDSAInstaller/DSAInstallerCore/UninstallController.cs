@@ -712,6 +712,7 @@ namespace DSAInstallerCore
                         if (!res)
                         {
                             HelperMethods.LogMessage("Uninstall of " + bundleCachePath + " timed out");
+                            wasSuccessful = false;
                             failureMessages.Add($"Time out, version: {dsaVersion}");
                         }
                         else
@@ -771,6 +772,7 @@ namespace DSAInstallerCore
                         if (!res)
                         {
                             HelperMethods.LogMessage("Uninstall of " + productGuid + " timed out");
+                            wasSuccessful = false;
                             failureMessages.Add($"MSI time out, version: {dsaVersion}");
                         }
                         else

@@ -7,7 +7,7 @@ namespace Intel.DSA.CommonCore.Helpers
     {
         public static string ToVersionString(this int[] value)
         {
-            return (value != null && value.Length == 0) ? string.Empty :
+            return (value == null || value.Length == 0) ? string.Empty :
                 value.Aggregate(new StringBuilder(),
                     (sb, element) => sb.AppendFormat("{0}.", element),
                     sb => sb.Remove(sb.Length - 1, 1).ToString());

@@ -36,8 +36,7 @@ namespace Intel.DSA.CommonCore.Helpers
             ERROR_SUCCESS_REBOOT_INITIATED,
             ERROR_SUCCESS_FORCE_REBOOT_INITIATED,
             ERROR_SUCCESS_REBOOT_REQUIRED,
-            DEFERRED_REBOOT_EXIT_CODE,
-            ALREADY_INSTALLED_EXIT_CODE
+            DEFERRED_REBOOT_EXIT_CODE
         };
 
         public static readonly int[] SuccessExitCodesWithAlreadyInstalled = {
@@ -83,9 +82,6 @@ namespace Intel.DSA.CommonCore.Helpers
         public static bool IsDiskFullExitCode(int exitCode)
         {
             return exitCode == 1307 ||
-                   exitCode == 1601 ||  // ERROR_INSTALL_SERVICE_FAILURE
-                   exitCode == 1605 ||  // ERROR_UNKNOWN_PRODUCT
-                   exitCode == 1602 ||  // ERROR_INSTALL_USEREXIT
                    exitCode == unchecked((int)0x80070070); // HRESULT of ERROR_DISK_FULL
         }
 

@@ -15,7 +15,7 @@ namespace Intel.DSA.CommonCore.Helpers
                 if (Exception != null)
                 {
                     string exceptionMessageString = !string.IsNullOrEmpty(ExceptionMessage) ? "/" + ExceptionMessage : string.Empty;
-                    return $"{ExitCode}/{Exception.GetType().Name}/{exceptionMessageString}/{GetErrorCodesInternal()}";
+                    return $"{ExitCode}/{Exception.GetType().Name}{exceptionMessageString}/{GetErrorCodesInternal()}";
                 }
 
                 return $"{ExitCode}/{_resultDetail}";

@@ -220,9 +220,10 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
         {
             using (RegistryKey currentUserKey = RegistryKey.OpenBaseKey(hive, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32))
             {
-                if (currentUserKey.OpenSubKey(registrySubKey) == null)
+                using RegistryKey? existingKey = currentUserKey.OpenSubKey(registrySubKey);
+                if (existingKey == null)
                 {
-                    currentUserKey.CreateSubKey(registrySubKey);
+                    currentUserKey.CreateSubKey(registrySubKey)?.Dispose();
                 }
             }
         }

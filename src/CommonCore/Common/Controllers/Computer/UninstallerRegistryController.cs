@@ -45,7 +45,9 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
             RegistryKey baseKey = OpenBaseKey(hive);
             using (RegistryKey? parentKey = baseKey.OpenSubKey(key, true))
             {
-                if (parentKey?.OpenSubKey(subkey, false) != null)
+                RegistryKey? subKeyToDelete = parentKey?.OpenSubKey(subkey, false);
+                subKeyToDelete?.Dispose();
+                if (subKeyToDelete != null)
                 {
                     parentKey.DeleteSubKeyTree(subkey);
                     return true;
@@ -138,13 +140,10 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
                                     }
                                     else if (value is string[] _valueArray)
                                     {
-                                        foreach (var _arrayValue in _valueArray)
+                                        if (_valueArray.Any(_arrayValue => Regex.IsMatch(_arrayValue, valuePattern)))
                                         {
-                                            if (Regex.IsMatch(_arrayValue, valuePattern))
-                                            {
-                                                rtnKeys.Add(subKeyName);
-                                                break;
-                                            }
+                                            rtnKeys.Add(subKeyName);
+                                            break;
                                         }
                                     }
                                 }
@@ -232,6 +231,7 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
                                 if (value.Contains(data))
                                 {
                                     parentValue.Add(subKeyName);
+                                    break;
                                 }
                             }
                         }
