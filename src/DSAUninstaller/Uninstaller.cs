@@ -71,7 +71,7 @@ namespace DSAUninstaller {
             try {
                 process = Process.Start(startInfo);
             } catch (Win32Exception e) {
-                if (e.NativeErrorCode == 1223) {
+                if (e.NativeErrorCode == CommonConstants.USER_REFUSED_ELEVATION_CODE) {
                     throw new UserRefusedElevationException();
                 }
                 throw;

@@ -8,6 +8,7 @@ using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Text;
 using System.Threading;
+using Intel.DSA.CommonCore.Enums;
 using Intel.DSA.CommonCore.Helpers;
 using Intel.DSA.CommonCore.Models.Exceptions;
 using Intel.DSA.CommonCore.Models.Telemetry;
@@ -201,7 +202,7 @@ namespace DSAInstallerCore
 
                     if (!updateProcess.Start())
                     {
-                        return -2;
+                        return (int)TelemetryCommonExitCodes.InstallerProcessStartFalse;
                     }
 
                     updateProcess.WaitForExit();
