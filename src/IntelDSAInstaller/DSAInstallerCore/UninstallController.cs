@@ -235,8 +235,8 @@ namespace DSAInstallerCore
         {
             HelperMethods.LogMessage("Getting encoded Product ids");
 
-            List<string> parentValResults = SearchForEncodedProductCodes(productCodes);
-            List<string> parentValResults2 = SearchForEncodedProductCodesByPackageName();
+            List<string> encodedProductCodesByProductCode = SearchForEncodedProductCodes(productCodes);
+            List<string> encodedProductCodesByPackageName = SearchForEncodedProductCodesByPackageName();
             List<string> encodedProductCodes = new List<string>();
             foreach (string productCode in productCodes)
             {
@@ -252,7 +252,7 @@ namespace DSAInstallerCore
                 }
             }
 
-            encodedProductCodes = encodedProductCodes.Union(parentValResults, StringComparer.OrdinalIgnoreCase).Union(parentValResults2, StringComparer.OrdinalIgnoreCase).ToList();
+            encodedProductCodes = encodedProductCodes.Union(encodedProductCodesByProductCode, StringComparer.OrdinalIgnoreCase).Union(encodedProductCodesByPackageName, StringComparer.OrdinalIgnoreCase).ToList();
             return encodedProductCodes;
         }
 

@@ -218,12 +218,12 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
 
         public void CreateKeyIfNotExist(RegistryHive hive, string registrySubKey)
         {
-            using (RegistryKey currentUserKey = RegistryKey.OpenBaseKey(hive, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32))
+            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(hive, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32))
             {
-                using RegistryKey? existingKey = currentUserKey.OpenSubKey(registrySubKey);
+                using RegistryKey? existingKey = baseKey.OpenSubKey(registrySubKey);
                 if (existingKey == null)
                 {
-                    currentUserKey.CreateSubKey(registrySubKey)?.Dispose();
+                    baseKey.CreateSubKey(registrySubKey)?.Dispose();
                 }
             }
         }

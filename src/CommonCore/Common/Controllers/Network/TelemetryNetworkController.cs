@@ -77,7 +77,7 @@ namespace Intel.DSA.CommonCore.Controllers.Network
                 {
                     try
                     {
-                        await SendHeadRequestAsync(httpClient, requestUri);
+                        await SendGetRequestAsync(httpClient, requestUri);
                         return true;
                     }
                     catch (HttpRequestException ex)
@@ -235,7 +235,7 @@ namespace Intel.DSA.CommonCore.Controllers.Network
             return httpClient;
         }
 
-        private async Task SendHeadRequestAsync(HttpClient httpClient, Uri requestUri)
+        private async Task SendGetRequestAsync(HttpClient httpClient, Uri requestUri)
         {
             using HttpResponseMessage response = await httpClient.SendAsync(new HttpRequestMessage(HttpMethod.Get, requestUri));
             string requestLogMessage = $"Request - Url: {requestUri};UserAgent: {httpClient.DefaultRequestHeaders.UserAgent};Verb: GET";
@@ -254,8 +254,8 @@ namespace Intel.DSA.CommonCore.Controllers.Network
             }
             finally
             {
-                _logging.TraceInformation(requestLogMessage, GetType(), nameof(SendHeadRequestAsync));
-                _logging.TraceInformation(responseLogMessage, responseLogData, GetType(), nameof(SendHeadRequestAsync));
+                _logging.TraceInformation(requestLogMessage, GetType(), nameof(SendGetRequestAsync));
+                _logging.TraceInformation(responseLogMessage, responseLogData, GetType(), nameof(SendGetRequestAsync));
             }
         }
     }
