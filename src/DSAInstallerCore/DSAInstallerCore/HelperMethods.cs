@@ -106,7 +106,7 @@ namespace DSAInstallerCore
         public static InstallerBootstrapperResult RunOnlyOneProcessOnComputer(InstallationTelemetryDetails installationTelemetryDetails, Func<InstallationTelemetryDetails, InstallerBootstrapperResult> main)
         {
             //Open a mutex. The name of the mutex should contain the GUID assigned to this Guid attribute.
-            string assemblyGUIDString = ((GuidAttribute)Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(GuidAttribute), false).GetValue(0)).Value.ToString();
+            string assemblyGUIDString = ((GuidAttribute)Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(GuidAttribute), false).GetValue(0)).Value;
             var mutexName = @"Global\" + @"{" + assemblyGUIDString + @"}";
 
             var allowEveryoneRule =
@@ -194,11 +194,10 @@ namespace DSAInstallerCore
 
             try
             {
-                var process = new Process();
-                process.StartInfo.FileName = installerPath;
-                process.StartInfo.Arguments = arguments.ToString();
-                using (Process updateProcess =process)
+                using (Process updateProcess = new Process())
                 {
+                    updateProcess.StartInfo.FileName = installerPath;
+                    updateProcess.StartInfo.Arguments = arguments.ToString();
 
                     if (!updateProcess.Start())
                     {

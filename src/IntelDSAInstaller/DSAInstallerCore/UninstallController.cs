@@ -243,8 +243,7 @@ namespace DSAInstallerCore
                 try
                 {
                     Guid guid = new Guid(productCode);
-                    string fromGuid = MsiController.EncodeGuid(guid);
-                    encodedProductCodes.Add(fromGuid);
+                    encodedProductCodes.Add(MsiController.EncodeGuid(guid));
                 }
                 catch
                 {
