@@ -89,7 +89,7 @@ namespace Intel.DSA.CommonCore.Helpers
         /// Calls the PInvoke method SetDefaultDllDirectories to use safe directories when loading dlls/resources.
         /// </summary>
         /// <remarks>
-        /// More information on how to prevent Dynalink Hijaking - https://portal.microsoft.com/en-us/defender/vulnerabilities/?name=DLL%20Hijacking#exposed-machines
+        /// More information on how to prevent DLL Hijacking - https://portal.microsoft.com/en-us/defender/vulnerabilities/?name=DLL%20Hijacking#exposed-machines
         /// </remarks>
         /// <returns>A <see cref="Win32Exception"/> if there was an error calling the function. Returns <see langword="null"/> if the function completed successfully</returns>
         public static Win32Exception SetDefaultDllDirectoriesToSystem32Search()

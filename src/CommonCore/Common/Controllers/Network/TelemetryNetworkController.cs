@@ -117,7 +117,7 @@ namespace Intel.DSA.CommonCore.Controllers.Network
         {
             // There could be a scenario where something that the DSA performs HTTP work depends on sets this.
             // If so, we don't want to overwrite it and possibly break the whole app.
-            // But if not, we need to make sure we set it so the leads can establish non-doc HTTP communications.
+            // But if not, we need to make sure we set it so the DSA validates server certificates and uses TLS 1.2 for its HTTP communications.
             if (ServicePointManager.ServerCertificateValidationCallback == null)
             {
                 ServicePointManager.ServerCertificateValidationCallback = RemoteServerCertificateValidationCallback;
